@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Intel.DSA.CommonCore.Extensions;
 
 namespace Intel.DSA.CommonCore.Interfaces
 {

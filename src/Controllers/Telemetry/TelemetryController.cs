@@ -1,6 +1,6 @@
 using Intel.DSA.Common.Rules;
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Telemetry;
@@ -114,7 +114,6 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
         public void RecordAppUpgrade(string upgradeResult, string previousVersion, TelemetryInstallerType source)
         {
             if (string.IsNullOrWhiteSpace(upgradeResult) || string.IsNullOrWhiteSpace(previousVersion)) { return; }
-            previousVersion = "0.9.0.0";
             var telemetry = new TelemetryEventAppUpgrade(previousVersion, upgradeResult, source, this._dsaVersion);
 
             var eventXml = ConvertTelemetryObjectToEventSafeXml(telemetry);

@@ -1,10 +1,7 @@
-using DSACommonCore.Models.Parameters;
-using DSACommonCore.Models.Software;
 using Intel.DSA.CommonCore.Enums;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Exceptions;
-using Intel.DSA.CommonCore.Models.Product;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using System;
 using System.IO;

@@ -1,5 +1,4 @@
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Extensions;
 using Intel.DSA.CommonCore.Interfaces;
 using System;
 using System.Collections.Generic;

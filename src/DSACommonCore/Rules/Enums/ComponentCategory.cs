@@ -1,0 +1,8 @@
+namespace Intel.DSA.CommonCore.Rules.Enums
+{
+    public enum ComponentCategory
+    {
+        Graphics,
+        Bios,
+    }
+}
