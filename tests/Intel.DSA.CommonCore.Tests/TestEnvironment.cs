@@ -2,6 +2,8 @@ using Intel.DSA.CommonCore;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Controllers.Telemetry;
+using Intel.DSA.CommonCore.Helpers;
+using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,7 +13,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace Intel.DSA.CommonCore.Tests
+namespace CommonCoreTests
 {
     /// <summary>
     /// Points the registry, the event log, the local application data, %SystemRoot% and the WMI and
@@ -42,6 +44,16 @@ namespace Intel.DSA.CommonCore.Tests
             Global.Registry = new RegistryController();
             Global.Telemetry = new TelemetryController();
             Global.EventLogSource = null;
+            Global.Registry.DeleteKey(RegistryHive.LocalMachine, CommonConstants.IDSA_SETTINGS_KEY);
+        }
+
+        /// <summary>
+        /// Has the product use its fallback DSA folder, under %SystemRoot%\Temp of this test run, and returns it.
+        /// </summary>
+        protected static string UseFallbackDsaDirectory()
+        {
+            new SettingsSourceController().SaveFlagSetting(SettingsReadController.DSA_DIRECTORY_FALLBACK_SETTING_NAME, true);
+            return new SettingsReadController().GetDsaDirectory();
         }
 
         /// <summary>
