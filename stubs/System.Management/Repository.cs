@@ -43,10 +43,15 @@ namespace System.Management
                 throw new ManagementException($"No WMI repository: {path} (from {EnvironmentVariable}) does not exist");
             }
 
+            // WMI values may hold any character, such as the control characters of some firmware strings:
+            // the file writes them as character references (&#x1;)
             XmlDocument document = new XmlDocument();
             try
             {
-                document.Load(path);
+                using (XmlReader reader = XmlReader.Create(path, new XmlReaderSettings { CheckCharacters = false }))
+                {
+                    document.Load(reader);
+                }
             }
             catch (XmlException ex)
             {
