@@ -50,7 +50,7 @@ namespace Example
             }
 
             // An app-install telemetry event, read back from the event log
-            Global.Telemetry.RecordAppInstall("Success", TelemetryInstallerType.MSI);
+            Global.Telemetry.RecordAppInstall("Success", TelemetryInstallerType.Msi);
             using (var eventLog = new EventLog(EventLog.LogNameFromSourceName("DSAService", ".")))
             {
                 var entry = eventLog.Entries.Cast<EventLogEntry>().LastOrDefault(e => e.Source == "DSAService");

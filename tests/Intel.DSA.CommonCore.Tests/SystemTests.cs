@@ -78,7 +78,6 @@ namespace CommonCoreTests
             Assert.False(DcaHelper.DcaOptedIn());
             registry.SetIntvalue(RegistryHive.LocalMachine, @"SOFTWARE\Intel\SUR\ICIP", "Consent", 1);
             Assert.True(DcaHelper.DcaOptedIn());
-            registry.DeleteKey(RegistryHive.ClassesRoot, @"CLSID\{FF0BBA15-4D9C-4C29-BBD9-1B8F3C65B85E}");
         }
     }
 }

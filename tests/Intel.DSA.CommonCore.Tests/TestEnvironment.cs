@@ -17,7 +17,7 @@ namespace CommonCoreTests
 {
     /// <summary>
     /// Points the registry, the event log, the local application data, %SystemRoot% and the WMI and
-    /// service stand-ins at folders of this test run, then sets Global up the way the product does.
+    /// service stand-ins at folders of this test run, then sets Global up the way the product does, over an emptied registry.
     /// Every test class derives from it.
     /// </summary>
     public abstract class TestEnvironment
@@ -30,6 +30,7 @@ namespace CommonCoreTests
         static TestEnvironment()
         {
             Directory.CreateDirectory(ServicesDirectory);
+            Directory.CreateDirectory(Path.Combine(Root, "local"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogDirectory);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
@@ -44,7 +45,11 @@ namespace CommonCoreTests
             Global.Registry = new RegistryController();
             Global.Telemetry = new TelemetryController();
             Global.EventLogSource = null;
-            Global.Registry.DeleteKey(RegistryHive.LocalMachine, CommonConstants.IDSA_SETTINGS_KEY);
+            foreach (string key in new[] { "SOFTWARE\\Intel", "SOFTWARE\\Microsoft", "SOFTWARE\\Classes" })
+            {
+                Global.Registry.DeleteKey(RegistryHive.LocalMachine, key);
+            }
+            Global.Registry.DeleteKey(RegistryHive.ClassesRoot, "CLSID");
         }
 
         /// <summary>
