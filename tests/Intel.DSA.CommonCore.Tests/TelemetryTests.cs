@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using TelemetryServerStub;
 using Xunit;
@@ -161,7 +162,7 @@ namespace CommonCoreTests
         }
 
         [Fact]
-        public void InstallationTelemetry_UserAgentRequestsAndTheServer()
+        public async Task InstallationTelemetry_UserAgentRequestsAndTheServer()
         {
             string folder = NewFolder();
             var logging = new LoggingController(false);
@@ -184,15 +185,15 @@ namespace CommonCoreTests
             {
                 server.Start();
                 var network = new TelemetryNetworkController(new NoLogging());
-                Assert.True(network.SendGetRequest(new Uri(server.BaseUri, "v2/dsa/install/24.1.13.10/success")).Result);
+                Assert.True(await network.SendGetRequest(new Uri(server.BaseUri, "v2/dsa/install/24.1.13.10/success")));
                 Assert.Equal("/v2/dsa/install/24.1.13.10/success", server.Requests.Single().Path);
                 Assert.Equal(userAgent.ToString(), server.Requests.Single().UserAgent);
 
                 server.StatusCode = 500;
-                Assert.False(network.SendGetRequest(new Uri(server.BaseUri, "v2/dsa/install")).Result);
+                Assert.False(await network.SendGetRequest(new Uri(server.BaseUri, "v2/dsa/install")));
             }
 
-            controller.RecordEvent(TelemetryResource.Dsa, TelemetryAction.Install, SourceEnvironment.PROD).Wait();
+            await controller.RecordEvent(TelemetryResource.Dsa, TelemetryAction.Install, SourceEnvironment.PROD);
             logging.Dispose();
             Assert.Contains("Failed to record event", File.ReadAllText(Path.Combine(folder, "Installer.log")));
         }
