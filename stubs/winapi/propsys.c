@@ -1,43 +1,35 @@
 /*
- * Stand-in for propsys.dll on hosts that are not Windows (loaded by Mono through the dllmap of
- * Intel.DSA.CommonCore.dll.config). It implements only the entry points PropSysWrapper declares:
- *   PSGetPropertyKeyFromName: looks the canonical name up in the small table of propkeys.h and
- *     fails with TYPE_E_ELEMENTNOTFOUND, as Windows does, for a name it does not know;
- *   InitPropVariantFromCLSID: a VT_CLSID PROPVARIANT holding a CoTaskMemAlloc'd copy of the CLSID.
+ * Stand-in for propsys.dll on hosts that are not Windows, loaded by Mono through the dllmap of
+ * Intel.DSA.CommonCore.dll.config. Only the entry points PropSysWrapper declares:
+ * PSGetPropertyKeyFromName looks the canonical name up in the table of winapi.h and fails with
+ * TYPE_E_ELEMENTNOTFOUND, as Windows does, for a name it does not know; InitPropVariantFromCLSID
+ * makes a VT_CLSID value holding a copy of the CLSID.
  */
-#include "propkeys.h"
+#include "winapi.h"
 
-WINAPI_EXPORT HRESULT PSGetPropertyKeyFromName(const WCHAR *canonicalName, PROPERTYKEY *key)
+EXPORT HRESULT PSGetPropertyKeyFromName(const uint16_t *canonicalName, PROPERTYKEY *key)
 {
-    if (!key)
-        return E_POINTER;
-    memset(key, 0, sizeof(*key));
-    if (!canonicalName)
-        return E_INVALIDARG;
-
-    char *name = utf16_to_utf8(canonicalName);
+    char *name = utf8_from_utf16(canonicalName);
     if (!name)
         return E_OUTOFMEMORY;
-    const PROPKEY_NAME *entry = propkey_find_by_name(name);
+    HRESULT result = TYPE_E_ELEMENTNOTFOUND;
+    for (size_t i = 0; i < PROPERTY_NAME_COUNT; i++) {
+        if (strcmp(property_names[i].name, name) == 0) {
+            *key = property_names[i].key;
+            result = S_OK;
+        }
+    }
     free(name);
-    if (!entry)
-        return TYPE_E_ELEMENTNOTFOUND;
-
-    *key = entry->key;
-    return S_OK;
+    return result;
 }
 
-WINAPI_EXPORT HRESULT InitPropVariantFromCLSID(const CLSID *clsid, PROPVARIANT *propvar)
+EXPORT HRESULT InitPropVariantFromCLSID(const GUID *clsid, PROPVARIANT *value)
 {
-    if (!clsid || !propvar)
-        return E_INVALIDARG;
-    memset(propvar, 0, sizeof(*propvar));
-
-    CLSID *copy = CoTaskMemAlloc(sizeof(CLSID));
-    if (!copy)
+    memset(value, 0, sizeof(*value));
+    value->puuid = malloc(sizeof(GUID));
+    if (!value->puuid)
         return E_OUTOFMEMORY;
-    *copy = *clsid;
-    propvar->vt = VT_CLSID;
-    propvar->u.puuid = copy;
+    *value->puuid = *clsid;
+    value->vt = VT_CLSID;
     return S_OK;
 }

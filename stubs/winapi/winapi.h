@@ -1,51 +1,30 @@
 /*
- * Stand-in for the parts of the Windows SDK headers (windows.h, propidl.h, propsys.h) that the
- * kernel32.dll, propsys.dll and shell32.dll stand-ins of this folder need: Windows types, error
- * codes, and UTF-16 <-> UTF-8 conversion (Mono passes Unicode strings as UTF-16 on Linux too).
- * Built only on hosts that are not Windows; on Windows the real DLLs are used.
+ * Shared by the stand-ins for kernel32.dll, propsys.dll and shell32.dll on hosts that are not
+ * Windows: the Win32 types they use, the conversion of the UTF-16 strings Mono passes, and the
+ * small table of canonical property names (with their real format and property identifiers) that
+ * stands in for the Windows property schema.
  */
 #ifndef WINAPI_STANDIN_H
 #define WINAPI_STANDIN_H
 
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
-#define WINAPI_EXPORT __attribute__((visibility("default")))
+#define EXPORT __attribute__((visibility("default")))
 
-typedef int32_t BOOL;
-typedef uint32_t DWORD;
 typedef int32_t HRESULT;
-typedef void *HANDLE;
-typedef uint16_t WCHAR;
-typedef uint16_t VARTYPE;
+typedef uint32_t DWORD;
 
-#define TRUE 1
-#define FALSE 0
-
-#define S_OK                    ((HRESULT)0x00000000)
-#define E_NOTIMPL               ((HRESULT)0x80004001)
-#define E_NOINTERFACE           ((HRESULT)0x80004002)
-#define E_POINTER               ((HRESULT)0x80004003)
-#define E_FAIL                  ((HRESULT)0x80004005)
-#define E_OUTOFMEMORY           ((HRESULT)0x8007000E)
-#define E_INVALIDARG            ((HRESULT)0x80070057)
-#define STG_E_ACCESSDENIED      ((HRESULT)0x80030005)
-#define TYPE_E_ELEMENTNOTFOUND  ((HRESULT)0x8002802B)
-#define HRESULT_FROM_WIN32(x)   ((HRESULT)((x) <= 0 ? (x) : (((x) & 0x0000FFFF) | 0x80070000)))
-
-#define ERROR_FILE_NOT_FOUND        2
-#define ERROR_PATH_NOT_FOUND        3
-#define ERROR_TOO_MANY_OPEN_FILES   4
-#define ERROR_ACCESS_DENIED         5
-#define ERROR_INVALID_HANDLE        6
-#define ERROR_NOT_ENOUGH_MEMORY     8
-#define ERROR_GEN_FAILURE           31
-#define ERROR_SHARING_VIOLATION     32
-#define ERROR_FILE_EXISTS           80
-#define ERROR_INVALID_PARAMETER     87
-#define ERROR_FILENAME_EXCED_RANGE  206
-#define ERROR_CANT_RESOLVE_FILENAME 1921
+#define S_OK ((HRESULT)0)
+#define E_NOTIMPL ((HRESULT)0x80004001)
+#define E_NOINTERFACE ((HRESULT)0x80004002)
+#define E_FAIL ((HRESULT)0x80004005)
+#define E_OUTOFMEMORY ((HRESULT)0x8007000E)
+#define HRESULT_FILE_NOT_FOUND ((HRESULT)0x80070002)
+#define TYPE_E_ELEMENTNOTFOUND ((HRESULT)0x8002802B)
+#define VT_CLSID 72
 
 typedef struct {
     uint32_t Data1;
@@ -54,130 +33,73 @@ typedef struct {
     uint8_t Data4[8];
 } GUID;
 
-typedef GUID IID;
-typedef GUID CLSID;
-
 typedef struct {
     GUID fmtid;
     DWORD pid;
 } PROPERTYKEY;
 
-#define VT_EMPTY  0
-#define VT_LPWSTR 31
-#define VT_CLSID  72
-
-/* Same size and layout as the Windows PROPVARIANT (24 bytes on 64-bit, 16 on 32-bit) */
 typedef struct {
-    VARTYPE vt;
-    uint16_t wReserved1;
-    uint16_t wReserved2;
-    uint16_t wReserved3;
-    union {
-        CLSID *puuid;
-        WCHAR *pwszVal;
-        struct {
-            uint32_t cbSize;
-            uint8_t *pBlobData;
-        } blob;
-    } u;
+    uint16_t vt;
+    uint16_t reserved[3];
+    GUID *puuid;
+    int32_t more;
 } PROPVARIANT;
 
-/* GETPROPERTYSTOREFLAGS */
-#define GPS_READWRITE 0x2
+typedef struct {
+    const char *name;
+    PROPERTYKEY key;
+} PROPERTY_NAME;
 
-/* CoTaskMemAlloc: Mono's Marshal.FreeCoTaskMem frees with free() on Linux */
-#define CoTaskMemAlloc malloc
-#define CoTaskMemFree free
+#define FMTID_APPUSERMODEL { 0x9F4C2855, 0x9F79, 0x4B39, { 0xA8, 0xD0, 0xE1, 0xD4, 0x2D, 0xE1, 0xD5, 0xF3 } }
+#define FMTID_SUMMARYINFORMATION { 0xF29F85E0, 0x4FF9, 0x1068, { 0xAB, 0x91, 0x08, 0x00, 0x2B, 0x27, 0xB3, 0xD9 } }
 
-static inline int guid_equal(const GUID *a, const GUID *b)
+static const PROPERTY_NAME property_names[] = {
+    { "System.AppUserModel.ID", { FMTID_APPUSERMODEL, 5 } },
+    { "System.AppUserModel.ToastActivatorCLSID", { FMTID_APPUSERMODEL, 26 } },
+    { "System.Title", { FMTID_SUMMARYINFORMATION, 2 } },
+    { "System.Author", { FMTID_SUMMARYINFORMATION, 4 } },
+};
+
+#define PROPERTY_NAME_COUNT (sizeof(property_names) / sizeof(property_names[0]))
+
+/* A UTF-8 copy of a UTF-16 string, to be freed by the caller */
+static inline char *utf8_from_utf16(const uint16_t *text)
 {
-    return memcmp(a, b, sizeof(GUID)) == 0;
-}
-
-/* UTF-16 (with surrogate pairs) to a malloc'd UTF-8 string; NULL when out of memory */
-static inline char *utf16_to_utf8(const WCHAR *s)
-{
-    size_t n = 0;
-    while (s[n])
-        n++;
-    char *out = malloc(n * 3 + 1);
-    if (!out)
+    size_t length = 0;
+    while (text[length])
+        length++;
+    char *result = malloc(length * 3 + 1), *out = result;
+    if (!result)
         return NULL;
-    char *o = out;
-    for (size_t i = 0; i < n; i++) {
-        uint32_t c = s[i];
-        if (c >= 0xD800 && c <= 0xDBFF && i + 1 < n && s[i + 1] >= 0xDC00 && s[i + 1] <= 0xDFFF) {
-            c = 0x10000 + ((c - 0xD800) << 10) + (s[i + 1] - 0xDC00);
-            i++;
-        } else if (c >= 0xD800 && c <= 0xDFFF) {
-            c = 0xFFFD;
-        }
+    for (size_t i = 0; i < length; i++) {
+        uint32_t c = text[i];
+        if (c >= 0xD800 && c < 0xDC00 && text[i + 1] >= 0xDC00 && text[i + 1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (text[++i] - 0xDC00);
         if (c < 0x80) {
-            *o++ = (char)c;
+            *out++ = (char)c;
         } else if (c < 0x800) {
-            *o++ = (char)(0xC0 | (c >> 6));
-            *o++ = (char)(0x80 | (c & 0x3F));
+            *out++ = (char)(0xC0 | c >> 6);
+            *out++ = (char)(0x80 | (c & 0x3F));
         } else if (c < 0x10000) {
-            *o++ = (char)(0xE0 | (c >> 12));
-            *o++ = (char)(0x80 | ((c >> 6) & 0x3F));
-            *o++ = (char)(0x80 | (c & 0x3F));
+            *out++ = (char)(0xE0 | c >> 12);
+            *out++ = (char)(0x80 | (c >> 6 & 0x3F));
+            *out++ = (char)(0x80 | (c & 0x3F));
         } else {
-            *o++ = (char)(0xF0 | (c >> 18));
-            *o++ = (char)(0x80 | ((c >> 12) & 0x3F));
-            *o++ = (char)(0x80 | ((c >> 6) & 0x3F));
-            *o++ = (char)(0x80 | (c & 0x3F));
+            *out++ = (char)(0xF0 | c >> 18);
+            *out++ = (char)(0x80 | (c >> 12 & 0x3F));
+            *out++ = (char)(0x80 | (c >> 6 & 0x3F));
+            *out++ = (char)(0x80 | (c & 0x3F));
         }
     }
-    *o = 0;
-    return out;
+    *out = 0;
+    return result;
 }
 
-/* UTF-8 to a malloc'd (CoTaskMemAlloc) UTF-16 string; NULL when out of memory */
-static inline WCHAR *utf8_to_utf16(const char *s)
+/* {XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX} */
+static inline void fprint_guid(FILE *f, const GUID *g)
 {
-    size_t n = strlen(s);
-    WCHAR *out = CoTaskMemAlloc((n + 1) * sizeof(WCHAR));
-    if (!out)
-        return NULL;
-    WCHAR *o = out;
-    const unsigned char *p = (const unsigned char *)s;
-    while (*p) {
-        uint32_t c;
-        int extra;
-        if (*p < 0x80) {
-            c = *p;
-            extra = 0;
-        } else if ((*p & 0xE0) == 0xC0) {
-            c = *p & 0x1F;
-            extra = 1;
-        } else if ((*p & 0xF0) == 0xE0) {
-            c = *p & 0x0F;
-            extra = 2;
-        } else if ((*p & 0xF8) == 0xF0) {
-            c = *p & 0x07;
-            extra = 3;
-        } else {
-            c = 0xFFFD;
-            extra = 0;
-        }
-        p++;
-        for (int k = 0; k < extra; k++) {
-            if ((*p & 0xC0) != 0x80) {
-                c = 0xFFFD;
-                break;
-            }
-            c = (c << 6) | (*p++ & 0x3F);
-        }
-        if (c >= 0x10000) {
-            c -= 0x10000;
-            *o++ = (WCHAR)(0xD800 + (c >> 10));
-            *o++ = (WCHAR)(0xDC00 + (c & 0x3FF));
-        } else {
-            *o++ = (WCHAR)c;
-        }
-    }
-    *o = 0;
-    return out;
+    fprintf(f, "{%08X-%04X-%04X-%02X%02X-%02X%02X%02X%02X%02X%02X}", g->Data1, g->Data2, g->Data3,
+            g->Data4[0], g->Data4[1], g->Data4[2], g->Data4[3], g->Data4[4], g->Data4[5], g->Data4[6], g->Data4[7]);
 }
 
 #endif

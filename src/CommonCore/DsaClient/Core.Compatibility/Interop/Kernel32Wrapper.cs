@@ -8,7 +8,6 @@ namespace Intel.DSA.CommonCore.Interop {
 	/// </summary>
 	public static class Kernel32Wrapper {
 		public const uint GENERIC_READ = 0x80000000;
-		public const uint GENERIC_WRITE = 0x40000000;
 		public const uint FILE_READ_ATTRIBUTES = 0x00000080;
 
 		public const uint FILE_SHARE_READ = 0x00000001;

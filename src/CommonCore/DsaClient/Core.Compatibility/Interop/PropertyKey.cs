@@ -9,10 +9,5 @@ namespace Intel.DSA.CommonCore.Interop {
 	public struct PropertyKey {
 		public Guid fmtid;
 		public uint pid;
-
-		public PropertyKey(Guid fmtid, uint pid) {
-			this.fmtid = fmtid;
-			this.pid = pid;
-		}
 	}
 }
