@@ -2,6 +2,7 @@ using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Network;
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Intel.DSA.CommonCore.Controllers.Network
@@ -12,18 +13,12 @@ namespace Intel.DSA.CommonCore.Controllers.Network
     public class TelemetryNetworkController
     {
         private static readonly HttpClient _httpClient = new HttpClient();
-        private static readonly object _userAgentLock = new object();
         private static UserAgent _userAgent;
 
         private readonly ILogging _logging;
 
         public TelemetryNetworkController(ILogging logging)
         {
-            if (logging == null)
-            {
-                throw new ArgumentNullException(nameof(logging));
-            }
-
             _logging = logging;
         }
 
@@ -32,32 +27,12 @@ namespace Intel.DSA.CommonCore.Controllers.Network
         /// </summary>
         public bool SetUserAgent(UserAgent userAgent)
         {
-            if (userAgent == null)
-            {
-                throw new ArgumentNullException(nameof(userAgent));
-            }
-
-            lock (_userAgentLock)
-            {
-                if (_userAgent != null)
-                {
-                    return false;
-                }
-
-                _userAgent = userAgent;
-                return true;
-            }
+            return Interlocked.CompareExchange(ref _userAgent, userAgent, null) == null;
         }
 
-        /// <summary>
-        /// The user agent of the process; null when not set
-        /// </summary>
         public UserAgent GetUserAgent()
         {
-            lock (_userAgentLock)
-            {
-                return _userAgent;
-            }
+            return _userAgent;
         }
 
         /// <summary>

@@ -26,11 +26,6 @@ namespace Intel.DSA.CommonCore.Helpers
 
         private static T GetAttribute<T>(Enum value) where T : Attribute
         {
-            if (value == null)
-            {
-                throw new ArgumentNullException(nameof(value));
-            }
-
             var field = value.GetType().GetField(value.ToString(), BindingFlags.Public | BindingFlags.Static);
             return field?.GetCustomAttribute<T>(false);
         }
