@@ -30,6 +30,7 @@ namespace CommonCoreTests
         static TestEnvironment()
         {
             Directory.CreateDirectory(ServicesDirectory);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Root, true);
             Directory.CreateDirectory(Path.Combine(Root, "local"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogDirectory);
