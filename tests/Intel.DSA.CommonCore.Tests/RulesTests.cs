@@ -155,6 +155,8 @@ namespace CommonCoreTests
             Assert.Same(cab, SoftwareConfigurationHelper.PickFile(new[] { msi, exe, cab }));
             Assert.Same(exe, SoftwareConfigurationHelper.PickFile(new[] { exe, msu }));
             Assert.Same(msu, SoftwareConfigurationHelper.PickFile(new[] { msi, msu }));
+            var laterCab = PackageFile(FileExtensionType.CAB, "https://downloads.example/later");
+            Assert.Same(laterCab, SoftwareConfigurationHelper.PickFile(new[] { cab, msi, laterCab }));
             Assert.Null(SoftwareConfigurationHelper.PickFile(new SoftwareConfigurationFile[0]));
 
             var package = Package(ComponentCategory.Graphics, DetectionType.Driver);
