@@ -66,33 +66,12 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
         /// <returns>True if the file has hard links</returns>
         public bool FileHasHardLinks(string path)
         {
-            IntPtr handle = Kernel32Wrapper.CreateFile(
-                path,
-                Kernel32Wrapper.FILE_READ_ATTRIBUTES,
-                Kernel32Wrapper.FILE_SHARE_READ | Kernel32Wrapper.FILE_SHARE_WRITE | Kernel32Wrapper.FILE_SHARE_DELETE,
-                IntPtr.Zero,
-                Kernel32Wrapper.OPEN_EXISTING,
-                Kernel32Wrapper.FILE_FLAG_BACKUP_SEMANTICS | Kernel32Wrapper.FILE_FLAG_OPEN_REPARSE_POINT,
-                IntPtr.Zero);
-            if (handle == Intel.DSA.CommonCore.Helpers.Common.INVALID_HANDLE_VALUE)
+            if (!TryGetFileInformation(path, Kernel32Wrapper.FILE_READ_ATTRIBUTES, out Kernel32Wrapper.BY_HANDLE_FILE_INFORMATION info))
             {
-                throw new Win32Exception(Marshal.GetLastWin32Error(), "Cannot open " + path);
+                throw new Win32Exception(Marshal.GetLastWin32Error(), "Cannot get file information of " + path);
             }
 
-            try
-            {
-                Kernel32Wrapper.BY_HANDLE_FILE_INFORMATION info;
-                if (!Kernel32Wrapper.GetFileInformationByHandle(handle, out info))
-                {
-                    throw new Win32Exception(Marshal.GetLastWin32Error(), "Cannot get file information of " + path);
-                }
-
-                return info.nNumberOfLinks > 1;
-            }
-            finally
-            {
-                Kernel32Wrapper.CloseHandle(handle);
-            }
+            return info.nNumberOfLinks > 1;
         }
 
         /// <summary>
@@ -102,9 +81,21 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
         /// <returns>True if a valid directory handle was obtained</returns>
         public bool DirectoryHasValidHandle(string path)
         {
+            // A directory, not a link to one
+            return TryGetFileInformation(path, Kernel32Wrapper.GENERIC_READ, out Kernel32Wrapper.BY_HANDLE_FILE_INFORMATION info) &&
+                   (info.dwFileAttributes & Kernel32Wrapper.FILE_ATTRIBUTE_DIRECTORY) != 0 &&
+                   (info.dwFileAttributes & Kernel32Wrapper.FILE_ATTRIBUTE_REPARSE_POINT) == 0;
+        }
+
+        /// <summary>
+        /// Opens the path itself (a file, a directory, or a link, not its target) and reads its information
+        /// </summary>
+        private static bool TryGetFileInformation(string path, uint desiredAccess, out Kernel32Wrapper.BY_HANDLE_FILE_INFORMATION info)
+        {
+            info = default;
             IntPtr handle = Kernel32Wrapper.CreateFile(
                 path,
-                Kernel32Wrapper.GENERIC_READ,
+                desiredAccess,
                 Kernel32Wrapper.FILE_SHARE_READ | Kernel32Wrapper.FILE_SHARE_WRITE | Kernel32Wrapper.FILE_SHARE_DELETE,
                 IntPtr.Zero,
                 Kernel32Wrapper.OPEN_EXISTING,
@@ -117,15 +108,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
             try
             {
-                Kernel32Wrapper.BY_HANDLE_FILE_INFORMATION info;
-                if (!Kernel32Wrapper.GetFileInformationByHandle(handle, out info))
-                {
-                    return false;
-                }
-
-                // A directory, not a link to one
-                return (info.dwFileAttributes & Kernel32Wrapper.FILE_ATTRIBUTE_DIRECTORY) != 0 &&
-                       (info.dwFileAttributes & Kernel32Wrapper.FILE_ATTRIBUTE_REPARSE_POINT) == 0;
+                return Kernel32Wrapper.GetFileInformationByHandle(handle, out info);
             }
             finally
             {
