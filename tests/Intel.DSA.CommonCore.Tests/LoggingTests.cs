@@ -44,6 +44,11 @@ namespace CommonCoreTests
             Assert.Contains(lines, l => Regex.IsMatch(l, LINE_START + @"Error\s*\t" + Regex.Escape(member + ": failed: System.InvalidOperationException: bad state")));
             Assert.Contains(lines, l => l.Contains(member + ": Start (begin)"));
             Assert.Contains(lines, l => l.Contains(member + ": End (42)"));
+
+            var clientLogging = new LoggingController();
+            clientLogging.Initialize(NewFolder());
+            Assert.True(clientLogging.IsActive);
+            clientLogging.Dispose();
         }
 
         [Fact]

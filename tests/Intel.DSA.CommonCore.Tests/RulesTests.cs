@@ -192,6 +192,8 @@ namespace CommonCoreTests
             Assert.False(SoftwareConfigurationHelper.IsHardwareIdRegexMatch(ids, "VEN_8086&DEV_46??"));
             Assert.Equal(ids[0], SoftwareConfigurationHelper.GetHardwareIdRegexMatch(ids, "VEN_8086&DEV_*&SUBSYS_*"));
             Assert.Null(SoftwareConfigurationHelper.GetHardwareIdRegexMatch(ids, "VEN_10DE*"));
+            Assert.False(SoftwareConfigurationHelper.IsHardwareIdRegexMatch(ids, "DEV_9A4?"));
+            Assert.True(SoftwareConfigurationHelper.IsHardwareIdRegexMatch(new[] { @"PCI\VEN_8086&DEV_9A49" }, @"PCI\VEN_8086&DEV_9A4?"));
 
             Assert.Throws<ArgumentNullException>(() => SoftwareConfigurationHelper.IsComponentHardwareIdRegex(null));
             Assert.Throws<ArgumentNullException>(() => SoftwareConfigurationHelper.IsHardwareIdRegexMatch(null, "*"));

@@ -110,6 +110,7 @@ namespace CommonCoreTests
             var snapshot = new TelemetrySnapshot();
             snapshot.Applications.Add(new TelemetryApplicationDetails { Description = "Graphics Command Center", Version = "1.100.5", InstallDate = "1/5/2026" });
             snapshot.Devices.Add(Device("Wi-Fi 6 AX201"));
+            snapshot.Devices[0].AddHardwareId(@"PCI\VEN_8086&DEV_A0F0");
 
             _telemetry.RecordSnapshot(snapshot, false);
 
@@ -118,6 +119,7 @@ namespace CommonCoreTests
             Assert.Equal("Graphics Command Center", written.Root.Element(ns + "Applications").Elements().Single().Element(ns + "Description").Value);
             Assert.Equal("1/5/2026", written.Descendants(ns + "InstallDate").Single().Value);
             Assert.Equal("Wi-Fi 6 AX201", written.Root.Element(ns + "Devices").Elements().Single().Element(ns + "Name").Value);
+            Assert.Equal(@"PCI\VEN_8086&DEV_A0F0", written.Descendants(ns + "HardwareIds").Single().Value);
             Assert.Equal("1.2.3.4", written.Root.Element(ns + "DSAVersion").Value);
             Assert.NotNull(written.Root.Element(ns + "OS"));
         }
@@ -152,13 +154,17 @@ namespace CommonCoreTests
             string chosen = Guid.NewGuid().ToString("D");
             Assert.True(controller.SetInstallationId(chosen));
             Assert.Equal(chosen, controller.GetInstallationId());
-            controller.SetInstallationId("not-a-guid");
-            controller.SetInstallationId(Guid.NewGuid().ToString("B"));
+            Assert.False(controller.SetInstallationId("not-a-guid"));
+            Assert.False(controller.SetInstallationId(Guid.NewGuid().ToString("B")));
             Assert.Equal(chosen, controller.GetInstallationId());
 
             Global.Registry.SetStringValue(RegistryHive.LocalMachine, CommonConstants.IDSA_SETTINGS_KEY, "InstallationId", "{" + chosen + "}");
             Assert.ThrowsAny<Exception>(() => controller.GetInstallationId());
             Assert.NotEqual(chosen, controller.GetOrGenerateInstallationId());
+
+            Global.Registry.DeleteValue(RegistryHive.LocalMachine, CommonConstants.IDSA_SETTINGS_KEY, "InstallationId");
+            Assert.True(controller.SetInstallationId(chosen));
+            Assert.Equal(chosen, controller.GetInstallationId());
         }
 
         [Fact]

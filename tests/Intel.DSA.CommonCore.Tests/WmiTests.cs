@@ -46,6 +46,7 @@ namespace CommonCoreTests
             WmiClass computerSystem = _wmi.SearchClass("Win32_ComputerSystem");
             Assert.Equal(new[] { "Win32_ComputerSystem.Name=\"PC1\"" }, computerSystem.Instances.Keys);
             Assert.Same(computerSystem, _wmi.SearchClass("Win32_ComputerSystem"));
+            Assert.Equal(computerSystem.Instances.Keys, new WmiSearchController().SearchClass("Win32_ComputerSystem").Instances.Keys);
             Assert.Equal("Intel Corporation", _wmi.SearchProperty("Win32_ComputerSystem", "Win32_ComputerSystem.Name=\"PC1\"", "Manufacturer").Value);
             Assert.Equal("DesktopPC", _wmi.SearchInstance(@"root\CIMV2", "Win32_ComputerSystem", "Win32_ComputerSystem.Name=\"PC1\"").Property("Description").Value);
             Assert.Null(_wmi.SearchProperty("Win32_ComputerSystem", "Win32_ComputerSystem.Name=\"PC1\"", "Missing"));
@@ -71,6 +72,7 @@ namespace CommonCoreTests
         {
             var contains = _wmi.SearchClassWithInstanceFilter(@"root\CIMV2", "Win32_PnPEntity", "Manufacturer", "intel", SystemGatherNodeFilterMatch.Contains);
             Assert.Equal(2, contains.Instances.Count);
+            Assert.Equal(3, _wmi.SearchClass(@"root\CIMV2", "Win32_PnPEntity").Instances.Count);
 
             var exact = new WmiSearchController(new NoLogging()).SearchClassWithInstanceFilter(@"root\CIMV2", "Win32_PnPEntity", "Manufacturer", "intel", SystemGatherNodeFilterMatch.Exact);
             Assert.Equal(new[] { "Win32_PnPEntity.DeviceID=\"USB\\\\VID_8087&PID_0026\"" }, exact.Instances.Keys);

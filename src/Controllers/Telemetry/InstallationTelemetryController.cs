@@ -212,14 +212,22 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
 
             try
             {
-                var currentInstallationId = GetInstallationId();
+                string currentInstallationId = null;
+                try
+                {
+                    currentInstallationId = GetInstallationId();
+                }
+                catch (Exception)
+                {
+                    // no valid installation ID is stored yet
+                }
+
                 if (string.Compare(currentInstallationId, installationId, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return true;
                 }
 
-                SetInstallationIdInternal(installationId);
-                installationIdSet = true;
+                installationIdSet = SetInstallationIdInternal(installationId);
             }
             catch (Exception e)
             {
@@ -306,7 +314,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
             SetInstallationIdInternal(FormatGuid(installationId));
         }
 
-        private void SetInstallationIdInternal(string installationId)
+        private bool SetInstallationIdInternal(string installationId)
         {
             try
             {
@@ -317,10 +325,12 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
 
                 _registryController.CreateKeyIfNotExist(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant");
                 _registryController.SetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant", "InstallationId", installationId);
+                return true;
             }
             catch (Exception e)
             {
                 _logging.TraceError("Failed to set installation ID in registry", e, GetType(), nameof(SetInstallationIdInternal));
+                return false;
             }
         }
 

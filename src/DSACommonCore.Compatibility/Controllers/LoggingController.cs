@@ -34,7 +34,7 @@ namespace Intel.DSA.CommonCore.Controllers
         public ISettingsRead ReadOnlySettings { private get; set; }
 
         // Default constructor is used by the Client
-        public LoggingController()
+        public LoggingController() : this(false)
         {
         }
         public LoggingController(bool isSecure)

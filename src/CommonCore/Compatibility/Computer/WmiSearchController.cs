@@ -49,7 +49,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             _logging = logging;
         }
 
-        public WmiSearchController()
+        public WmiSearchController() : this(Global.Logging)
         {
 
         }
@@ -130,7 +130,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
         /// </summary>
         public WmiClass SearchClassWithInstanceFilter(string namespaceName, string className, string filterProperty, string filterValue, SystemGatherNodeFilterMatch filterMatch)
         {
-            WmiClass wc = SearchClass(namespaceName, className);
+            WmiClass wc = new WmiClass(SearchNamespace(namespaceName), className, _logging);
             if (!string.IsNullOrWhiteSpace(filterProperty) && !string.IsNullOrWhiteSpace(filterValue))
             {
                 if (wc?.Instances?.Count > 0)

@@ -306,7 +306,7 @@ namespace Intel.DSA.CommonCore.Rules.Controllers.Configuration
                 throw new ArgumentNullException(nameof(componentHardwareId));
             }
 
-            return componentHardwareId.Replace("*", ".*").Replace("?", ".");
+            return "^" + Regex.Escape(componentHardwareId).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
         }
     }    
 }

@@ -113,12 +113,12 @@ namespace Intel.DSA.CommonCore.Models.Telemetry
         /// <summary>
         /// List of hardware ids. Hardware ID is always unique per device and is required.
         /// </summary>
-        private List<string> HardwareIds { get; set; }
+        public List<string> HardwareIds { get; private set; }
 
         /// <summary>
         /// List of compatible ids used to match multiple devices to one driver, to simplify server driver pick logic. Compatible ID is optional.
         /// </summary>
-        private List<string> CompatibleIds { get; set; }
+        public List<string> CompatibleIds { get; private set; }
 
         private string _parentDeviceId;
         [XmlElement(IsNullable = true)]
@@ -137,7 +137,7 @@ namespace Intel.DSA.CommonCore.Models.Telemetry
         /// <summary>
         /// List of device IDs that have the parent/child relationshio with the device
         /// </summary>
-        private List<string> ChildrenDeviceIds { get; set; }
+        public List<string> ChildrenDeviceIds { get; private set; }
 
         private string _manufacturer;
         [XmlElement(IsNullable = true)]
