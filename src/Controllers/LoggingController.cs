@@ -73,7 +73,7 @@ namespace Intel.DSA.CommonCore.Controllers
                    .WriteTo.Async(sink => sink.File(
                        logFilePath, LogEventLevel.Verbose,
                        OUTPUT_TEMPLATE,
-                        fileSizeLimitBytes: 10485760,
+                        fileSizeLimitBytes: MAX_LOG_FILESIZE,
                         shared: sharedLog,
                         retainedFileCountLimit: 7,
                         rollingInterval: rollingLogs? RollingInterval.Day : RollingInterval.Infinite,

@@ -60,7 +60,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                         xmlString = _illegalEventDataPattern.Replace(xmlString, "$$${num}");
                         // Event data (xml that is written to the event) has a size limit of 31839.
                         // Xml that is too large is not written.
-                        if (xmlString.Length > 31839)
+                        if (xmlString.Length > LoggingHelper.MAX_EVENT_LOG_ENTRY_LENGTH)
                         {
                             return null;
                         }
