@@ -46,11 +46,10 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             {
                 case DetectionType.ProductUpgradeCode:
 
-                    string guidString = query;
                     Guid productUpgradeCode;
                     try
                     {
-                        productUpgradeCode = new Guid(guidString);
+                        productUpgradeCode = new Guid(query);
                     }
                     catch
                     {

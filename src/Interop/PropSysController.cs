@@ -19,8 +19,7 @@ namespace Intel.DSA.CommonCore.Interop {
 
 		public bool SetFilePropertyValue(string filename, string propertyName, Guid value) {
 			try {
-				var propertyKey = new PropertyKey();
-				var hr = PropSysWrapper.PSGetPropertyKeyFromName(propertyName, out propertyKey);
+				var hr = PropSysWrapper.PSGetPropertyKeyFromName(propertyName, out var propertyKey);
 
 				if (hr < 0) {
 					Logging.TraceError(String.Format("PSGetPropertyKeyFromName({0}) failed: {1} (0x{2:X8})", propertyName, hr, (uint)hr), GetType());

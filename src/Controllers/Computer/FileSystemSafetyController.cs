@@ -465,7 +465,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             if (_fileSystem.DirectoryExists(dsaDirectory))
             {
                 PathSafetyEnum safety = IsDirectorySafe(dsaDirectory, false);
-                if (IsDirectorySafe(dsaDirectory, false) != PathSafetyEnum.Safe)
+                if (safety != PathSafetyEnum.Safe)
                 {
                     if (!silentMode)
                     {

@@ -57,7 +57,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                         if (fileOperations.IsDirectorySafe(lastPath, false) !=
                             PathSafetyEnum.SafeDirectory)
                         {
-                            throw new Exception("" + lastPath + " is not a safe directory");
+                            throw new Exception(lastPath + " is not a safe directory");
                         }
                         if (secureDirectory)
                         {
@@ -79,14 +79,14 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                     if (fileOperations.IsDirectorySafe(lastPath, false) !=
                         PathSafetyEnum.SafeDirectory)
                     {
-                        throw new Exception("" + lastPath + " is not a safe directory");
+                        throw new Exception(lastPath + " is not a safe directory");
                     }
 
                     // Logging the snapshot
                     var snapshotPath = Path.Combine(lastPath, "dsa-snapshot.xml");
                     if (fileOperations.IsFileSafe(snapshotPath, false) != PathSafetyEnum.SafeFile)
                     {
-                        throw new Exception("" + snapshotPath + " is not a safe file");
+                        throw new Exception(snapshotPath + " is not a safe file");
                     }
 
                     File.WriteAllText(snapshotPath, snapshot);

@@ -24,20 +24,13 @@ namespace Intel.DSA.CommonCore.Rules.Controllers.Computer
             var isOemCustomized = false;
             try
             {
-                var path = driver.InfFile;
-
-
-
                 // Read the text file
-                using (StreamReader sr = new StreamReader(path))
+                using (StreamReader sr = new StreamReader(driver.InfFile))
                 {
                     // Read the entire file into a string
                     string fileContents = sr.ReadToEnd();
 
-                    if (path == driver.InfFile)
-                    {
-                        logging.SaveLogFileNoBackup(fileContents, Path.GetFileName(driver.InfFile));
-                    }
+                    logging.SaveLogFileNoBackup(fileContents, Path.GetFileName(driver.InfFile));
 
 
 

@@ -132,9 +132,7 @@ namespace Intel.DSA.CommonCore.Rules.Controllers.Configuration
 
         public static string GetVersion(SoftwareConfiguration configuration, SoftwareConfigurationComponent matchedComponent)
         {
-            string componentVersion = matchedComponent.Version ?? configuration.Version;
-
-            return componentVersion;
+            return matchedComponent.Version ?? configuration.Version;
         }
 
         /// <summary>
