@@ -117,17 +117,17 @@ namespace Intel.DSA.CommonCore.Rules.Controllers.Configuration
 
         public static SoftwareConfiguration SelectBios(IList<SoftwareConfiguration> configurations)
         {
-            return configurations.FirstOrDefault((SoftwareConfiguration record) => record.Components.All((SoftwareConfigurationComponent c) => c.Category == ComponentCategory.Bios));
+            return configurations.FirstOrDefault(record => record.Components.All(c => c.Category == ComponentCategory.Bios));
         }
 
         public static List<SoftwareConfiguration> SelectCustom(IList<SoftwareConfiguration> configurations)
         {
-            return configurations.Where((SoftwareConfiguration config) => config.Components.All((SoftwareConfigurationComponent c) => c.DetectionType == DetectionType.File && !"REG".Equals(c.DetectionValues.FirstOrDefault(), StringComparison.OrdinalIgnoreCase))).ToList();
+            return configurations.Where(config => config.Components.All(c => c.DetectionType == DetectionType.File && !"REG".Equals(c.DetectionValues.FirstOrDefault(), StringComparison.OrdinalIgnoreCase))).ToList();
         }
 
         public static List<SoftwareConfiguration> SelectRegistry(IList<SoftwareConfiguration> configurations)
         {
-            return configurations.Where((SoftwareConfiguration config) => config.Components.All((SoftwareConfigurationComponent c) => c.DetectionType == DetectionType.File && "REG".Equals(c.DetectionValues.FirstOrDefault(), StringComparison.OrdinalIgnoreCase))).ToList();
+            return configurations.Where(config => config.Components.All(c => c.DetectionType == DetectionType.File && "REG".Equals(c.DetectionValues.FirstOrDefault(), StringComparison.OrdinalIgnoreCase))).ToList();
         }
 
         public static string GetVersion(SoftwareConfiguration configuration, SoftwareConfigurationComponent matchedComponent)
