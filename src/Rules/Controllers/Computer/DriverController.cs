@@ -44,8 +44,8 @@ namespace Intel.DSA.CommonCore.Rules.Controllers.Computer
                         for (int i = 0; i < matches.Count; i++)
                         {
                             logging.TraceInformation($"Device ID match: {matches[i].Value.TrimEnd()}", GetType());
-                            var seperateString = matches[i].Value.IndexOf("&SUBSYS", StringComparison.OrdinalIgnoreCase);
-                            if (seperateString > -1)
+                            var subsysIndex = matches[i].Value.IndexOf("&SUBSYS", StringComparison.OrdinalIgnoreCase);
+                            if (subsysIndex > -1)
                             {
                                 logging.TraceInformation($"Found a '&SUBSYS'. Driver {driver.Description} is OEM customized", GetType());
                                 isOemCustomized = true;
