@@ -42,7 +42,7 @@ namespace Intel.DSA.CommonCore.Interop {
 
 		[DllImport("kernel32.dll", SetLastError = true)]
 		[return: MarshalAs(UnmanagedType.Bool)]
-		public static extern bool Wow64RevertWow64FsRedirection(ref IntPtr ptr);
+		public static extern bool Wow64RevertWow64FsRedirection(IntPtr ptr);
 
 		[DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
 		public static extern IntPtr CreateFile(

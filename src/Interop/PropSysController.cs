@@ -18,6 +18,7 @@ namespace Intel.DSA.CommonCore.Interop {
 		}
 
 		public bool SetFilePropertyValue(string filename, string propertyName, Guid value) {
+			IPropertyStore propertyStore = null;
 			try {
 				var hr = PropSysWrapper.PSGetPropertyKeyFromName(propertyName, out var propertyKey);
 
@@ -27,7 +28,6 @@ namespace Intel.DSA.CommonCore.Interop {
 				}
 
 				var IID_IPropertyStore = typeof (IPropertyStore).GUID;
-				IPropertyStore propertyStore;
 
 				hr = PropSysWrapper.SHGetPropertyStoreFromParsingName(filename, IntPtr.Zero, GPS.READWRITE, ref IID_IPropertyStore, out propertyStore);
 
@@ -58,6 +58,11 @@ namespace Intel.DSA.CommonCore.Interop {
 			catch (Exception ex) {
 				Logging.TraceError(String.Format("SetFilePropertyValue({0}, {1}, {2}) failed", filename, propertyName, value), ex, GetType());
 				return false;
+			}
+			finally {
+				if (propertyStore != null) {
+					Marshal.ReleaseComObject(propertyStore);
+				}
 			}
 		}
 	}

@@ -34,7 +34,7 @@ EXPORT int Wow64DisableWow64FsRedirection(void **oldValue)
     return 1;
 }
 
-EXPORT int Wow64RevertWow64FsRedirection(void **oldValue)
+EXPORT int Wow64RevertWow64FsRedirection(void *oldValue)
 {
     (void)oldValue;
     return 1;

@@ -103,6 +103,8 @@ namespace CommonCoreTests
             Assert.True(Directory.Exists(Path.Combine(root, "System")));
             Assert.True(_safety.CreateAllAccessDirectory(root, "Shared"));
             Assert.True(Directory.Exists(Path.Combine(root, "Shared")));
+            _safety.CreateOrVerifyDsaDownloadsDirectory(Path.Combine(root, "DSA")); // its ACL check fails under Mono
+            Assert.True(Directory.Exists(Path.Combine(root, "DSA")));
 
             Assert.False(_safety.CreateAllAccessDirectory(Path.Combine(root, "missing"), "Shared"));
             Assert.False(_safety.CreateLocalSystemDirectory(Link(NewFolder(), true), "System"));

@@ -140,6 +140,7 @@ namespace CommonCoreTests
             _source.SaveBoolSetting(SettingsReadController.AUTO_DOWNLOAD_SETTING_NAME, true);
             _source.SaveIntSetting(SettingsReadController.LANGUAGE_SETTING_NAME, (int)LanguageSetting.ja);
             string folder = NewFolder();
+            _source.SaveStringSetting(SettingsReadController.DOWNLOADS_DIRECTORY_SETTING_NAME, folder);
             var logging = new LoggingController(false);
             logging.Initialize(folder, "Settings.log", false, false);
 
@@ -150,6 +151,7 @@ namespace CommonCoreTests
             Assert.Contains("LanguageSetting: ja", log);
             Assert.Contains("AutoDownload: True", log);
             Assert.Contains("NotificationFrequency: perDay", log);
+            Assert.Contains("DownloadsDirectory: " + folder, log);
             Assert.DoesNotContain("DataEnvironment: enabled", log);
         }
 

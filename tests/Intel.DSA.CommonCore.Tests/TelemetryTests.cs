@@ -98,6 +98,7 @@ namespace CommonCoreTests
             _telemetry.GetExceptionLocation(thrown, GetType(), out string method, out Type type);
             Assert.Equal(nameof(CrossSolutionCommon.PairwiseReverse), method);
             Assert.Equal(typeof(CrossSolutionCommon), type);
+            Assert.False(TelemetryController.GetDsaTypeAndMethodFromStackTrace("   at System.Int32.Parse(String s)", out _, out _));
 
             _telemetry.GetExceptionLocation(new FormatException(), GetType(), out method, out type);
             Assert.Equal(nameof(Telemetry_OptInOsIdAndExceptionLocation), method);

@@ -55,6 +55,7 @@ namespace CommonCoreTests
             Assert.Equal(new[] { @"PCI\VEN_8086&DEV_9A49", @"USB\VID_8087&PID_0026" }, drivers.Instances.Keys);
 
             var query = "SELECT * FROM Win32_PnPSignedDriver WHERE DriverProviderName = 'Intel Corporation'";
+            Assert.NotEqual(@"PCI\VEN_8086&DEV_9A49", _wmi.ExecuteWmiQuery(@"root\CIMV2", query).Single().Name);
             var found = _wmi.ExecuteWmiQuery(@"root\CIMV2", query, "DeviceID");
             Assert.Equal(new[] { @"PCI\VEN_8086&DEV_9A49" }, found.Select(i => i.Name));
             Assert.Null(_wmi.ExecuteWmiQuery(@"root\CIMV2", "SELECT * FROM Win32_PnPSignedDriver WHERE DriverProviderName = 'Nobody'"));
@@ -86,6 +87,7 @@ namespace CommonCoreTests
         {
             Global.Logging = new NoLogging();
             string device = @"PCI\VEN_8086&DEV_9A49";
+            _wmi.SearchClass(@"root\CIMV2", "Win32_PnPSignedDriver"); // cached without the DeviceID key
             Assert.Equal("PCI bus 0, device 2", _wmi.GetDriverProperty(device, WmiDriverProperty.DriverLocation));
             Assert.Equal("20210615000000.******+000", _wmi.GetDriverProperty(device, WmiDriverProperty.DriverDate));
             Assert.Equal("oem12.inf", _wmi.GetDriverProperty(device, WmiDriverProperty.DriverModel));

@@ -96,7 +96,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
                 // Handle bad parent path
                 var parentIsSafeEnum = IsDirectorySafe(
-                    System.IO.Path.GetDirectoryName(path), false);
+                    System.IO.Path.GetDirectoryName(path), silentMode);
                 if (parentIsSafeEnum != PathSafetyEnum.Safe)
                 {
                     return parentIsSafeEnum;
@@ -464,7 +464,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             // Check each sub-directory
             if (_fileSystem.DirectoryExists(dsaDirectory))
             {
-                PathSafetyEnum safety = IsDirectorySafe(dsaDirectory, false);
+                PathSafetyEnum safety = IsDirectorySafe(dsaDirectory, silentMode);
                 if (safety != PathSafetyEnum.Safe)
                 {
                     if (!silentMode)
@@ -1096,7 +1096,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             // Create and verify sub-directory
             if (_fileSystem.DirectoryExists(dsaDirectory))
             {
-                PathSafetyEnum safety = IsDirectorySafe(dsaDirectory, false);
+                PathSafetyEnum safety = IsDirectorySafe(dsaDirectory, silentMode);
                 if (safety != PathSafetyEnum.Safe)
                 {
                     if (!silentMode)
@@ -1132,7 +1132,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                     return false;
                 }
 
-                string rootDir = string.Join(System.IO.Path.DirectorySeparatorChar.ToString(), directories, 0, directories.Length - 1);
+                string rootDir = System.IO.Path.GetDirectoryName(dsaDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar));
 
                 // Create and verify DSA directory
                 if (createDirectoryFunc(rootDir, directories.Last()))

@@ -35,7 +35,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
             using (var searcher = new ManagementObjectSearcher(Namespace.ManagementScope, SelectQuery))
             {
-                ManagementObjectCollection moCollection = searcher.Get();
+                using ManagementObjectCollection moCollection = searcher.Get();
                 foreach (ManagementBaseObject mo in moCollection)
                 {
                     ManagementObject managementObject = mo as ManagementObject;

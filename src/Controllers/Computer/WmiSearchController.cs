@@ -91,23 +91,24 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             }
 
             WmiNamespace ns = SearchNamespace(namespaceName);
-            if (ns.Classes.ContainsKey(className))
+            string classKey = className + ":" + instanceNameProperty;
+            if (ns.Classes.ContainsKey(classKey))
             {
                 if (!SuppressLogging)
                 {
                     this.TraceMethodEnd("Found cached WmiClass", nameof(SearchClass));
                 }
 
-                return ns.Classes[className];
+                return ns.Classes[classKey];
             }
 
             WmiClass wc = new WmiClass(ns, className, _logging, instanceNameProperty);
 
             try
             {
-                if (!ns.Classes.ContainsKey(className))
+                if (!ns.Classes.ContainsKey(classKey))
                 {
-                    ns.Classes.Add(className, wc);
+                    ns.Classes.Add(classKey, wc);
                 }
             }
             catch (Exception ex)
@@ -222,10 +223,11 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             }
 
             List<WmiInstance> instances = null;
+            string queryKey = namespaceName + ":" + instanceNameProperty + ":" + queryString;
 
-            if (_queries.ContainsKey(queryString))
+            if (_queries.ContainsKey(queryKey))
             {
-                instances = _queries[queryString];
+                instances = _queries[queryKey];
             }
             else
             {
@@ -235,7 +237,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                     ObjectQuery oq = new ObjectQuery(queryString);
                     using (ManagementObjectSearcher mos = new ManagementObjectSearcher(ns.ManagementScope, oq))
                     {
-                        ManagementObjectCollection moc = mos.Get();
+                        using ManagementObjectCollection moc = mos.Get();
                         if (moc.Count > 0)
                         {
                             instances = new List<WmiInstance>();
@@ -250,9 +252,9 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
                             try
                             {
-                                if (!_queries.ContainsKey(queryString))
+                                if (!_queries.ContainsKey(queryKey))
                                 {
-                                    _queries.Add(queryString, instances);
+                                    _queries.Add(queryKey, instances);
                                 }
                             }
                             catch (Exception ex)

@@ -617,7 +617,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                 logging.TraceInformation("DsaDirectory: " + DSADirectory, GetType(), "LogSettings");
             }
 
-            if (downloadDirectory.Equals(DefaultDsaDirectory, StringComparison.OrdinalIgnoreCase)) // skip the DSA directory path info if we're using fallback
+            if (!GetDownloadsDirectoryFallback() && !downloadDirectory.Equals(DsaDirectoryFallback, StringComparison.OrdinalIgnoreCase)) // skip the downloads directory path info if we're using fallback
             {
                 logging.TraceInformation("DownloadsDirectory: " + downloadDirectory, GetType(), "LogSettings");
             }

@@ -97,7 +97,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                 }
 
                 // In case were on x64, revert WOW64
-                Kernel32Wrapper.Wow64RevertWow64FsRedirection(ref oldValue);
+                Kernel32Wrapper.Wow64RevertWow64FsRedirection(oldValue);
             }
         }
     }

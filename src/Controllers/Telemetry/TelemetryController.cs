@@ -295,6 +295,11 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                 }
             }
 
+            if (codeLocation.Length == 0)
+            {
+                return false;
+            }
+
             var methodDot = codeLocation.Substring(0, codeLocation.IndexOf("("));
             methodName = methodDot.Substring(methodDot.LastIndexOf(".") + 1);
             var typeName = methodDot.Substring(0, methodDot.Length - methodName.Length - 1);
